@@ -171,6 +171,7 @@ namespace Name
         private int displaypieceMax = 1000000;
         private int ManagerJewelsValueMin = 300000;
         private int ManagerJewelsValueMax = 1000000;
+        private System.Random random = new System.Random();
 
         private Camera MainCamera
         {
@@ -301,6 +302,59 @@ namespace Name
             Function.Call(Hash.REQUEST_IPL, new InputArgument[] { "post_hiest_unload" });
             Tick += onTick;
             KeyDown += onKeyDown;
+        }
+
+        private void onTick(object sender, System.EventArgs e)
+        {
+            Ped player = Game.Player.Character;
+            if (!spawnedcab && player.Position.DistanceTo(alarmpos) < 100f)
+            {
+                counterLady = World.CreatePed(RequestModel2(PedHash.ShopHighSFM), new Vector3(-623.1f, -229.2f, 37.06f));
+                counterLady.Heading = 300f;
+                Hostage1 = World.CreatePed(RequestModel2(PedHash.Bevhills01AFY), new Vector3(-626.1f, -236.4f, 37.06f));
+                Hostage2 = World.CreatePed(RequestModel2(PedHash.Bevhills01AMY), new Vector3(-618.4f, -235.2f, 37.06f));
+                Guard1 = World.CreatePed(RequestModel2(PedHash.Security01SMM), new Vector3(-628.8f, -237.0f, 37.06f));
+                spawnedhostage1 = true;
+                spawnedhostage2 = true;
+                if (shootcameras)
+                {
+                    Cam1 = World.CreateProp(RequestModel("prop_cctv_cam_05a"), CameraPositions[0], false, false);
+                    Cam2 = World.CreateProp(RequestModel("prop_cctv_cam_05a"), CameraPositions[1], false, false);
+                    Cam3 = World.CreateProp(RequestModel("prop_cctv_cam_05a"), CameraPositions[2], false, false);
+                    Cam4 = World.CreateProp(RequestModel("prop_cctv_cam_05a"), CameraPositions[3], false, false);
+                }
+                lootoffeset = new Vector3(0f, 0f, 1f);
+                GlassCase = World.CreateProp(RequestModel(CaseModelID), alarmpos, false, false);
+                CaseLootHolder = null;
+                int piece = random.Next(3);
+                if (piece == 0)
+                {
+                    CaseLoot = World.CreateProp(RequestModel(LootModelIDPanther), alarmpos + lootoffeset, false, false);
+                }
+                if (piece == 1)
+                {
+                    CaseLootHolder = World.CreateProp(RequestModel(LootModelIDDiaDisp), alarmpos + lootoffeset, false, false);
+                    CaseLoot = World.CreateProp(RequestModel(LootModelIDDia), alarmpos + lootoffeset, false, false);
+                }
+                if (piece == 2)
+                {
+                    CaseLootHolder = World.CreateProp(RequestModel(LootModelIDNeckDisp), alarmpos + lootoffeset, false, false);
+                    CaseLoot = World.CreateProp(RequestModel(LootModelIDNeck), alarmpos + lootoffeset, false, false);
+                }
+                BackLoot = World.CreateProp(RequestModel("prop_jewel_02a"), new Vector3(-631.2f, -228.6f, 37.9f), false, false);
+                spawnedglass = true;
+                spawnedcab = true;
+            }
+            if (spawnedcab && ShowCabinetMarkers && player.Position.DistanceTo(alarmpos) < 12f)
+            {
+                for (int i = 0; i < cabinetposition.Count; i++)
+                {
+                    if (!smashed[i])
+                    {
+                        Function.Call(Hash.DRAW_MARKER, new InputArgument[] { 2, cabinetposition[i].X, cabinetposition[i].Y, cabinetposition[i].Z + 0.5f, 0f, 0f, 0f, 180f, 0f, 0f, 0.2f, 0.2f, 0.2f, 255, 255, 0, 150, true, true, 2, false, 0, 0, false });
+                    }
+                }
+            }
         }
     }
 }

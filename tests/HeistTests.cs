@@ -1,0 +1,63 @@
+using System.IO;
+using System.Linq;
+using GTA;
+using Name;
+using ScriptHost;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class HeistTests
+{
+    // A game folder holding the given settings (null: no ini at all), the world new, the script created in it as the host does.
+    private static Main Start(string ini)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(Path.Combine(folder, "scripts"));
+        if (ini != null) File.WriteAllText(Path.Combine(folder, "scripts", "Vangelico.ini"), "[settings]\n" + ini.Replace(";", "\n"));
+        Directory.SetCurrentDirectory(folder);
+        StandIn.Scripts.Clear();
+        StandIn.Natives.Clear();
+        StandIn.Events.Clear();
+        World.Entities.Clear();
+        World.Blips.Clear();
+        World.RenderingCamera = null;
+        Game.Player = new Player();
+        return new Main();
+    }
+
+    private static int Count(string model)
+    {
+        return World.Entities.Count(entity => entity.Model.Name == model);
+    }
+
+    [Fact]
+    public void StartUpOpensTheStoreAndPutsItsBlip()
+    {
+        Start(null);
+        Blip blip = Assert.Single(World.Blips);
+        Assert.Equal("Vangelico Fine Jewellery", blip.Name);
+        Assert.True(blip.IsShortRange);
+        Assert.Contains("REMOVE_IPL(jewel2fake)", StandIn.Natives);
+        Assert.Contains("REQUEST_IPL(post_hiest_unload)", StandIn.Natives);
+    }
+
+    [Theory]
+    [InlineData(null, 4, 20)]
+    [InlineData("ShootCameras=false;ShowCabinetMarkers=false", 0, 0)]
+    public void TheStoreIsSetOnceOnApproach(string ini, int cameras, int markers)
+    {
+        Start(ini);
+        Host.Run("at 0 0 0");
+        Assert.Empty(World.Entities);
+        Host.Run("at -622 -230 37");
+        Assert.Equal(4, World.Entities.OfType<Ped>().Count());
+        Assert.Equal(cameras, Count("prop_cctv_cam_05a"));
+        Assert.Equal(1, Count("h4_prop_h4_glass_disp_01b"));
+        Assert.Equal(1, Count("prop_jewel_02a"));
+        Assert.Equal(markers, StandIn.Natives.Count(native => native.StartsWith("DRAW_MARKER")));
+        int entities = World.Entities.Count;
+        Host.Run("wait 500");
+        Assert.Equal(entities, World.Entities.Count);
+    }
+}
