@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using GTA;
+using GTA.Math;
 using Name;
 using ScriptHost;
 using Xunit;
@@ -24,6 +26,20 @@ public class HeistTests
         World.RenderingCamera = null;
         Game.Player = new Player();
         return new Main();
+    }
+
+    private static void Run(string command, Vector3 point)
+    {
+        Host.Run(FormattableString.Invariant($"{command} {point.X} {point.Y} {point.Z}"));
+    }
+
+    // Walks in, shoots out the cameras but the ones to leave standing, then fires in the store.
+    private static void Robbery(string ini, int camerasLeft = 0)
+    {
+        Start(ini);
+        Host.Run("at -622 -232 37");
+        foreach (Entity camera in World.Entities.Where(entity => entity.Model.Name == "prop_cctv_cam_05a").Skip(camerasLeft).ToList()) Run("shoot", camera.Position);
+        Host.Run("shoot -620 -236 37");
     }
 
     private static int Count(string model)
@@ -59,5 +75,37 @@ public class HeistTests
         int entities = World.Entities.Count;
         Host.Run("wait 500");
         Assert.Equal(entities, World.Entities.Count);
+    }
+
+    [Fact]
+    public void AShotInTheStoreWithTheCamerasShotOutStartsTheCountdown()
+    {
+        Start("CopTimerSeconds=10;WantedLevel=3");
+        Host.Run("at -640 -250 37");
+        Host.Run("shoot -645 -255 37");
+        Assert.Empty(StandIn.Screen);
+        Assert.DoesNotContain(StandIn.Natives, native => native.StartsWith("PLAY_SOUND_FROM_COORD"));
+        Robbery("CopTimerSeconds=10;WantedLevel=3");
+        Assert.Equal(0, Count("prop_cctv_cam_05a"));
+        Assert.Contains("text: 0:10", StandIn.Screen);
+        Assert.Equal(3, StandIn.Natives.Count(native => native.StartsWith("TASK_COWER")));
+        Assert.Contains(StandIn.Natives, native => native.StartsWith("PLAY_SOUND_FROM_COORD"));
+        Assert.Equal(21, World.Blips.Count);
+        Host.Run("wait 9900");
+        Assert.Contains("text: 0:01", StandIn.Screen);
+        Assert.Equal(0, Game.Player.WantedLevel);
+        Host.Run("wait 100");
+        Assert.Equal(3, Game.Player.WantedLevel);
+        Host.Run("wait 100");
+        Assert.Empty(StandIn.Screen);
+    }
+
+    [Fact]
+    public void ACameraLeftStandingCallsThePoliceAtOnce()
+    {
+        Robbery("WantedLevel=3", 1);
+        Assert.Equal(1, Count("prop_cctv_cam_05a"));
+        Assert.Equal(3, Game.Player.WantedLevel);
+        Assert.Empty(StandIn.Screen);
     }
 }

@@ -129,11 +129,11 @@ namespace GTA
         public BlipSprite Sprite;
         public BlipColor Color;
         public bool IsShortRange;
-        public string Name = "blip";
+        public string Name;
         public bool ShowRoute;
 
         public void Remove() { World.Blips.Remove(this); }
-        public override string ToString() { return Name + " " + Position; }
+        public override string ToString() { return (Name + " " + Position).Trim(); }
     }
 
     public class Camera
@@ -220,7 +220,8 @@ namespace GTA.Native
         HAS_ANIM_DICT_LOADED, REQUEST_ANIM_DICT, REQUEST_STREAMED_TEXTURE_DICT, HAS_STREAMED_TEXTURE_DICT_LOADED, DRAW_SPRITE,
         BEGIN_TEXT_COMMAND_DISPLAY_TEXT, SET_TEXT_COLOUR, SET_TEXT_WRAP, END_TEXT_COMMAND_DISPLAY_TEXT, ADD_TEXT_COMPONENT_INTEGER,
         ADD_TEXT_COMPONENT_FORMATTED_INTEGER, ADD_TEXT_COMPONENT_SUBSTRING_TIME, SET_PED_COMPONENT_VARIATION, GET_PED_DRAWABLE_VARIATION,
-        GET_PED_TEXTURE_VARIATION, REQUEST_AMBIENT_AUDIO_BANK, RELEASE_AMBIENT_AUDIO_BANK, DRAW_MARKER
+        GET_PED_TEXTURE_VARIATION, REQUEST_AMBIENT_AUDIO_BANK, RELEASE_AMBIENT_AUDIO_BANK, DRAW_MARKER, TASK_COWER, TASK_COMBAT_PED,
+        GET_SOUND_ID, PLAY_SOUND_FROM_COORD
     }
 
     public enum WeaponHash { CarbineRifle }
@@ -282,7 +283,7 @@ namespace GTA.Native
             Call(hash, arguments);
             string name = hash.ToString();
             if (name.StartsWith("HAS_") && name.EndsWith("_LOADED")) return (T)(object)true;
-            if (name == "GET_SOUND_ID") return (T)(object)++soundIds;
+            if (hash == Hash.GET_SOUND_ID) return (T)(object)++soundIds;
             return default(T);
         }
     }

@@ -355,6 +355,57 @@ namespace Name
                     }
                 }
             }
+            bool camerashot = false;
+            bool cameraseen = false;
+            foreach (Prop cam in new Prop[] { Cam1, Cam2, Cam3, Cam4 })
+            {
+                if (cam != null && cam.Exists() && cam.HasBeenDamagedBy(player))
+                {
+                    cam.Delete();
+                    camerashot = true;
+                }
+                cameraseen = cameraseen || (cam != null && cam.Exists());
+            }
+            if (spawnedcab && !robberyactive && !camerashot && player.IsShooting && player.Position.DistanceTo(alarmpos) < 12f)
+            {
+                robberyactive = true;
+                Function.Call(Hash.TASK_COWER, new InputArgument[] { counterLady, -1 });
+                counterladycower = true;
+                Function.Call(Hash.TASK_COWER, new InputArgument[] { Hostage1, -1 });
+                hostage1cower = true;
+                Function.Call(Hash.TASK_COWER, new InputArgument[] { Hostage2, -1 });
+                hostage2cower = true;
+                Function.Call(Hash.TASK_COMBAT_PED, new InputArgument[] { Guard1, player, 0, 16 });
+                RequestAmbientAudioBank("ALARM_BELL_01");
+                Alarm_Sound = Function.Call<int>(Hash.GET_SOUND_ID);
+                Function.Call(Hash.PLAY_SOUND_FROM_COORD, new InputArgument[] { Alarm_Sound, "Bell_01", alarmpos.X, alarmpos.Y, alarmpos.Z, "ALARMS_SOUNDSET", false, 0, false });
+                AlarmTrigger = true;
+                AddDuffel();
+                for (int i = 0; i < cabinetposition.Count; i++)
+                {
+                    Blip jewelblip = World.CreateBlip(cabinetposition[i]);
+                    jewelblip.Color = BlipColor.Green;
+                    jewelblips.Add(jewelblip);
+                }
+                addblips = true;
+                if (cameraseen)
+                {
+                    Game.Player.WantedLevel = wantedlevel;
+                    timerout = true;
+                }
+                begintimer = true;
+                coptimer = Game.GameTime;
+            }
+            if (begintimer && !timerout)
+            {
+                timeleft = timeamount - (Game.GameTime - coptimer) / 1000;
+                drawTime(timeleft * 1000, 0.85f, 0.05f, 1f, 255, 255, 255);
+                if (timeleft <= 0)
+                {
+                    Game.Player.WantedLevel = wantedlevel;
+                    timerout = true;
+                }
+            }
         }
     }
 }
