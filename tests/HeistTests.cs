@@ -34,9 +34,8 @@ public class HeistTests
     }
 
     // Walks in, shoots out the cameras but the ones to leave standing, then fires in the store.
-    private static void Robbery(string ini, int camerasLeft = 0)
+    private static void Robbery(int camerasLeft = 0)
     {
-        Start(ini);
         Host.Run("at -622 -232 37");
         foreach (Entity camera in World.Entities.Where(entity => entity.Model.Name == "prop_cctv_cam_05a").Skip(camerasLeft).ToList()) Run("shoot", camera.Position);
         Host.Run("shoot -620 -236 37");
@@ -85,7 +84,7 @@ public class HeistTests
         Host.Run("shoot -645 -255 37");
         Assert.Empty(StandIn.Screen);
         Assert.DoesNotContain(StandIn.Natives, native => native.StartsWith("PLAY_SOUND_FROM_COORD"));
-        Robbery("CopTimerSeconds=10;WantedLevel=3");
+        Robbery();
         Assert.Equal(0, Count("prop_cctv_cam_05a"));
         Assert.Contains("text: 0:10", StandIn.Screen);
         Assert.Equal(3, StandIn.Natives.Count(native => native.StartsWith("TASK_COWER")));
@@ -103,9 +102,35 @@ public class HeistTests
     [Fact]
     public void ACameraLeftStandingCallsThePoliceAtOnce()
     {
-        Robbery("WantedLevel=3", 1);
+        Start("WantedLevel=3");
+        Robbery(1);
         Assert.Equal(1, Count("prop_cctv_cam_05a"));
         Assert.Equal(3, Game.Player.WantedLevel);
         Assert.Empty(StandIn.Screen);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void SmashingACabinetAddsItsValueOnce(bool customCamera)
+    {
+        Start("JewelryValuePerCabinet=1000;AnimationRifle=assaultRIFLE;CustomCameraEnabled=" + customCamera);
+        Host.Run("at -617.937 -230.731 37.0856");
+        Host.Run("press Context");
+        Assert.Empty(StandIn.Screen);
+        Robbery();
+        Host.Run("at -617.937 -230.731 37.0856");
+        Assert.Contains("help: Press ~INPUT_CONTEXT~ to smash the cabinet", StandIn.Screen);
+        Host.Run("press Context");
+        Assert.Contains("text: $1000", StandIn.Screen);
+        Assert.Contains(StandIn.Natives, native => native.StartsWith("SET_CURRENT_PED_WEAPON") && native.EndsWith(", " + (uint)GTA.Native.WeaponHash.AssaultRifle + ", True)"));
+        Assert.Equal(customCamera ? 2 : 0, StandIn.Events.Count(happened => happened.StartsWith("camera")));
+        Host.Run("at -618.679 -229.704 37.0946");
+        Host.Run("press Context");
+        Host.Run("at -617.937 -230.731 37.0856");
+        Host.Run("press Context");
+        Assert.Contains("text: $2000", StandIn.Screen);
+        Assert.DoesNotContain("help: Press ~INPUT_CONTEXT~ to smash the cabinet", StandIn.Screen);
+        Assert.Equal(19, World.Blips.Count);
     }
 }

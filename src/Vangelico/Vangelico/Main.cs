@@ -406,6 +406,49 @@ namespace Name
                     timerout = true;
                 }
             }
+            if (robberyactive)
+            {
+                for (int i = 0; i < playerstanding.Count; i++)
+                {
+                    if (!smashed[i] && player.Position.DistanceTo(playerstanding[i]) < 1f)
+                    {
+                        DisplayHelpTextThisFrame("Press ~INPUT_CONTEXT~ to smash the cabinet");
+                        if (Game.IsControlJustPressed(2, GTA.Control.Context))
+                        {
+                            guns = (WeaponHash)System.Enum.Parse(typeof(WeaponHash), animationrifle, true);
+                            if (!Function.Call<bool>(Hash.HAS_PED_GOT_WEAPON, new InputArgument[] { player, (uint)guns, false }))
+                            {
+                                Function.Call(Hash.GIVE_WEAPON_TO_PED, new InputArgument[] { player, (uint)guns, 100, false, true });
+                            }
+                            Function.Call(Hash.SET_CURRENT_PED_WEAPON, new InputArgument[] { player, (uint)guns, true });
+                            player.Position = playerstanding[i];
+                            player.Heading = standingrotation[i];
+                            if (CustomCamera)
+                            {
+                                _mainCamera = World.CreateCamera(cabinetposition[i] + new Vector3(0f, 0f, 1.2f), new Vector3(), 50f);
+                                MainCamera.PointAt(cabinetposition[i]);
+                                World.RenderingCamera = MainCamera;
+                            }
+                            Function.Call(Hash.TASK_PLAY_ANIM, new InputArgument[] { player, LoadDict("missheist_jewel"), "smash_case", 8f, -8f, -1, 0, 0f, false, false, false });
+                            Smash_Sound = Function.Call<int>(Hash.GET_SOUND_ID);
+                            Function.Call(Hash.PLAY_SOUND_FROM_COORD, new InputArgument[] { Smash_Sound, "Glass_Smash", cabinetposition[i].X, cabinetposition[i].Y, cabinetposition[i].Z, 0, false, 0, false });
+                            Script.Wait(2000);
+                            if (CustomCamera)
+                            {
+                                MainCamera.Destroy();
+                            }
+                            smashed[i] = true;
+                            jewelblips[i].Remove();
+                            take += cabinetvalue;
+                            break;
+                        }
+                    }
+                }
+            }
+            if (take > 0)
+            {
+                drawNumber(take, 0.85f, 0.1f, 1f, 255, 255, 255);
+            }
         }
     }
 }
