@@ -133,4 +133,28 @@ public class HeistTests
         Assert.DoesNotContain("help: Press ~INPUT_CONTEXT~ to smash the cabinet", StandIn.Screen);
         Assert.Equal(19, World.Blips.Count);
     }
+
+    [Theory]
+    [InlineData(5000, 5000)]
+    [InlineData(1000, 2000)]
+    public void CuttingTheDisplayTakesItsPieceOnce(int min, int max)
+    {
+        Start("DisplayMinValue=" + min + ";DisplayMaxValue=" + max);
+        Host.Run("at -622.3 -230.4 37.1");
+        Host.Run("press Context");
+        Assert.Empty(StandIn.Screen);
+        Robbery();
+        Host.Run("at -622.3 -230.4 37.1");
+        Assert.Contains("help: Press ~INPUT_CONTEXT~ to cut the glass", StandIn.Screen);
+        Host.Run("press Context");
+        Host.Run("wait 2500");
+        Assert.Contains("sprite: timerbars/all_white_bg at 0.920, 0.200 size 0.040 x 0.020", StandIn.Screen);
+        Host.Run("wait 2500");
+        string take = StandIn.Screen.Single(line => line.StartsWith("text: $"));
+        Assert.InRange(int.Parse(take.Substring(7)), min, max);
+        Assert.Equal(0, Count("h4_prop_h4_art_pant_01a") + Count("h4_prop_h4_diamond_01a") + Count("h4_prop_h4_necklace_01a"));
+        Host.Run("press Context");
+        Assert.DoesNotContain("help: Press ~INPUT_CONTEXT~ to cut the glass", StandIn.Screen);
+        Assert.Contains(take, StandIn.Screen);
+    }
 }

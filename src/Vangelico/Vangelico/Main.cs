@@ -444,6 +444,39 @@ namespace Name
                         }
                     }
                 }
+                if (!grabbedglass && !CutterActive && player.Position.DistanceTo(GlassCase.Position) < 1.5f)
+                {
+                    DisplayHelpTextThisFrame("Press ~INPUT_CONTEXT~ to cut the glass");
+                    if (Game.IsControlJustPressed(2, GTA.Control.Context))
+                    {
+                        CutterActive = true;
+                        CutterTemp = Game.GameTime;
+                        GlassCutter = World.CreateProp(RequestModel(CutterModelID), player.Position, false, false);
+                        Function.Call(Hash.ATTACH_ENTITY_TO_ENTITY, new InputArgument[] { GlassCutter, player, Function.Call<int>(Hash.GET_PED_BONE_INDEX, new InputArgument[] { player, 28422 }), 0f, 0f, 0f, 0f, 0f, 0f, false, false, false, false, 2, true });
+                        Function.Call(Hash.TASK_PLAY_ANIM, new InputArgument[] { player, LoadDict("anim@scripted@heist@ig16_glass_cut@male@"), "action", 8f, -8f, -1, 1, 0f, false, false, false });
+                        cuttingsound = Function.Call<int>(Hash.GET_SOUND_ID);
+                        Function.Call(Hash.PLAY_SOUND_FROM_ENTITY, new InputArgument[] { cuttingsound, "Cut", GlassCase, "DLC_H4_anims_glass_cutter_Sounds", false, 0 });
+                    }
+                }
+                if (CutterActive)
+                {
+                    CutterProgress = Game.GameTime - CutterTemp;
+                    drawSprite5("timerbars", "all_white_bg", progressxcoord(CutterProgress / 5000f), 0.2f, progresswidth(CutterProgress / 5000f), 0.02f, 255, 255, 255, 200);
+                    if (CutterProgress >= 5000)
+                    {
+                        CutterActive = false;
+                        Function.Call(Hash.STOP_SOUND, new InputArgument[] { cuttingsound });
+                        GlassCutter.Delete();
+                        GlassCircle = World.CreateProp(RequestModel(CircleModelID), GlassCase.Position + lootoffeset, true, false);
+                        CaseLoot.Delete();
+                        if (CaseLootHolder != null)
+                        {
+                            CaseLootHolder.Delete();
+                        }
+                        take += random.Next(displaypieceMin, displaypieceMax + 1);
+                        grabbedglass = true;
+                    }
+                }
             }
             if (take > 0)
             {
