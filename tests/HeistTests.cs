@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using GTA;
 using GTA.Math;
 using Name;
@@ -148,7 +149,7 @@ public class HeistTests
         Assert.Contains("help: Press ~INPUT_CONTEXT~ to cut the glass", StandIn.Screen);
         Host.Run("press Context");
         Host.Run("wait 2500");
-        Assert.Contains("sprite: timerbars/all_white_bg at 0.920, 0.200 size 0.040 x 0.020", StandIn.Screen);
+        Assert.Contains("sprite: timerbars/all_white_bg at 0.920, 0.200 size 0.040 x 0.020 colour 255 255 255", StandIn.Screen);
         Host.Run("wait 2500");
         string take = StandIn.Screen.Single(line => line.StartsWith("text: $"));
         Assert.InRange(int.Parse(take.Substring(7)), min, max);
@@ -156,5 +157,40 @@ public class HeistTests
         Host.Run("press Context");
         Assert.DoesNotContain("help: Press ~INPUT_CONTEXT~ to cut the glass", StandIn.Screen);
         Assert.Contains(take, StandIn.Screen);
+    }
+
+    private static void Type(string digits)
+    {
+        foreach (char digit in digits) Host.Run("key NumPad" + digit);
+    }
+
+    [Fact]
+    public void TheCodeTypedOnTheKeypadOpensTheOfficeForTheManagersJewels()
+    {
+        Start("ManagerJewelsValueMin=7000;ManagerJewelsValueMax=7000");
+        Robbery();
+        Host.Run("at -631.2 -228.6 37.1");
+        Host.Run("press Context");
+        Assert.Equal(1, Count("prop_jewel_02a"));
+        Host.Run("at -629.4 -230 37.1");
+        Assert.Contains("help: Press ~INPUT_CONTEXT~ to hack the door", StandIn.Screen);
+        Host.Run("press Context");
+        string code = StandIn.Screen.First(line => Regex.IsMatch(line, @"^text: \d{4}$")).Substring(6);
+        Type(code.Substring(0, 3) + (code[3] == '0' ? '1' : '0'));
+        Assert.Contains("notification: Hack failed", StandIn.Events);
+        Host.Run("wait 100");
+        Assert.DoesNotContain(StandIn.Screen, line => line.StartsWith("sprite"));
+        Host.Run("press Context");
+        code = StandIn.Screen.First(line => Regex.IsMatch(line, @"^text: \d{4}$")).Substring(6);
+        Type(code.Substring(0, 2) + "5");
+        Assert.Contains("sprite: commonmenu/gradient_nav at 0.560, 0.510 size 0.050 x 0.050 colour 0 255 0", StandIn.Screen);
+        Host.Run("key Back");
+        Assert.Contains("text: " + code.Substring(0, 2), StandIn.Screen);
+        Type(code.Substring(2));
+        Assert.Contains("notification: Door unlocked", StandIn.Events);
+        Host.Run("at -631.2 -228.6 37.1");
+        Host.Run("press Context");
+        Assert.Equal(0, Count("prop_jewel_02a"));
+        Assert.Contains("text: $7000", StandIn.Screen);
     }
 }

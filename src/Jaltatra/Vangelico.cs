@@ -7,7 +7,45 @@ namespace Name {
     public partial class Main : Script {
 
         private void onKeyDown(object sender, KeyEventArgs e) {
+            if (!NumberHackActive) {
+                return;
+            }
+            if (e.KeyCode == Keys.NumPad0) {
+                ButtonBool = true;
+            }
+            if (e.KeyCode == Keys.NumPad1) {
+                ButtonBool1 = true;
+            }
+            if (e.KeyCode == Keys.NumPad2) {
+                ButtonBool2 = true;
+            }
+            if (e.KeyCode == Keys.NumPad3) {
+                ButtonBool3 = true;
+            }
+            if (e.KeyCode == Keys.NumPad4) {
+                ButtonBool4 = true;
+            }
+            if (e.KeyCode == Keys.NumPad5) {
+                ButtonBool5 = true;
+            }
+            if (e.KeyCode == Keys.NumPad6) {
+                ButtonBool6 = true;
+            }
+            if (e.KeyCode == Keys.NumPad7) {
+                ButtonBool7 = true;
+            }
+            if (e.KeyCode == Keys.NumPad8) {
+                ButtonBool8 = true;
+            }
             if (e.KeyCode == Keys.NumPad9) {
+                ButtonBool9 = true;
+            }
+            if (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9) {
+                NumHackInput += (int)(e.KeyCode - Keys.NumPad0);
+            }
+            if (e.KeyCode == Keys.Back && NumHackInput.Length > 0) {
+                ButtonBoolBack = true;
+                NumHackInput = NumHackInput.Remove(NumHackInput.Length - 1);
             }
         }
 

@@ -222,7 +222,7 @@ namespace GTA.Native
         ADD_TEXT_COMPONENT_FORMATTED_INTEGER, ADD_TEXT_COMPONENT_SUBSTRING_TIME, SET_PED_COMPONENT_VARIATION, GET_PED_DRAWABLE_VARIATION,
         GET_PED_TEXTURE_VARIATION, REQUEST_AMBIENT_AUDIO_BANK, RELEASE_AMBIENT_AUDIO_BANK, DRAW_MARKER, TASK_COWER, TASK_COMBAT_PED,
         GET_SOUND_ID, PLAY_SOUND_FROM_COORD, HAS_PED_GOT_WEAPON, GIVE_WEAPON_TO_PED, SET_CURRENT_PED_WEAPON, TASK_PLAY_ANIM,
-        ATTACH_ENTITY_TO_ENTITY, GET_PED_BONE_INDEX, PLAY_SOUND_FROM_ENTITY, STOP_SOUND
+        ATTACH_ENTITY_TO_ENTITY, GET_PED_BONE_INDEX, PLAY_SOUND_FROM_ENTITY, STOP_SOUND, SET_STATE_OF_CLOSEST_DOOR_OF_TYPE
     }
 
     public enum WeaponHash { CarbineRifle, AssaultRifle, AdvancedRifle, SpecialCarbine, BullpupRifle, CompactRifle }
@@ -273,8 +273,8 @@ namespace GTA.Native
                     StandIn.Screen.Add((hash == Hash.END_TEXT_COMMAND_DISPLAY_HELP ? "help: " : "text: ") + text);
                     break;
                 case Hash.DRAW_SPRITE:
-                    StandIn.Screen.Add(string.Format(CultureInfo.InvariantCulture, "sprite: {0}/{1} at {2:0.000}, {3:0.000} size {4:0.000} x {5:0.000}",
-                        arguments[0], arguments[1], arguments[2].Value, arguments[3].Value, arguments[4].Value, arguments[5].Value));
+                    StandIn.Screen.Add(string.Format(CultureInfo.InvariantCulture, "sprite: {0}/{1} at {2:0.000}, {3:0.000} size {4:0.000} x {5:0.000} colour {6} {7} {8}",
+                        arguments[0], arguments[1], arguments[2].Value, arguments[3].Value, arguments[4].Value, arguments[5].Value, arguments[7], arguments[8], arguments[9]));
                     break;
             }
         }

@@ -477,6 +477,47 @@ namespace Name
                         grabbedglass = true;
                     }
                 }
+                Vector3 door = new Vector3(-629.4f, -230f, 37.08f);
+                if (!HackDoor && !NumberHackActive && player.Position.DistanceTo(door) < 1.5f)
+                {
+                    DisplayHelpTextThisFrame("Press ~INPUT_CONTEXT~ to hack the door");
+                    if (Game.IsControlJustPressed(2, GTA.Control.Context))
+                    {
+                        NumHackNumber = random.Next(1000, 10000);
+                        NumHackInput = "";
+                        HackFailed = false;
+                        NumberHackActive = true;
+                    }
+                }
+                if (NumberHackActive)
+                {
+                    drawSprite2("commonmenu", "gradient_bgd", 0.5f, 0.5f, 0.3f, 0.6f);
+                    drawText(NumHackNumber.ToString(), 0.45f, 0.25f, 1f, 255, 255, 255);
+                    drawText(NumHackInput, 0.45f, 0.32f, 1f, 0, 255, 0);
+                    bool[] lit = new bool[] { ButtonBool, ButtonBool1, ButtonBool2, ButtonBool3, ButtonBool4, ButtonBool5, ButtonBool6, ButtonBool7, ButtonBool8, ButtonBool9, ButtonBoolBack };
+                    for (int k = 0; k < lit.Length; k++)
+                    {
+                        drawSprite3("commonmenu", "gradient_nav", 0.44f + 0.06f * (k % 3), 0.45f + 0.06f * (k / 3), 0.05f, 0.05f, lit[k] ? 0 : 255, 255, lit[k] ? 0 : 255, 255);
+                    }
+                    ButtonBool = ButtonBool1 = ButtonBool2 = ButtonBool3 = ButtonBool4 = ButtonBool5 = ButtonBool6 = ButtonBool7 = ButtonBool8 = ButtonBool9 = ButtonBoolBack = false;
+                    if (NumHackInput.Length == 4)
+                    {
+                        NumberHackActive = false;
+                        HackDoor = NumHackInput == NumHackNumber.ToString();
+                        HackFailed = !HackDoor;
+                        UI.Notify(HackDoor ? "Door unlocked" : "Hack failed");
+                        Function.Call(Hash.SET_STATE_OF_CLOSEST_DOOR_OF_TYPE, new InputArgument[] { new Model("v_ilev_j2_door").Hash, door.X, door.Y, door.Z, !HackDoor, 0f, false });
+                    }
+                }
+                if (HackDoor && BackLoot.Exists() && player.Position.DistanceTo(BackLoot.Position) < 1.5f)
+                {
+                    DisplayHelpTextThisFrame("Press ~INPUT_CONTEXT~ to take the manager's jewels");
+                    if (Game.IsControlJustPressed(2, GTA.Control.Context))
+                    {
+                        BackLoot.Delete();
+                        take += random.Next(ManagerJewelsValueMin, ManagerJewelsValueMax + 1);
+                    }
+                }
             }
             if (take > 0)
             {
