@@ -193,4 +193,43 @@ public class HeistTests
         Assert.Equal(0, Count("prop_jewel_02a"));
         Assert.Contains("text: $7000", StandIn.Screen);
     }
+
+    [Fact]
+    public void TheTakeSellsAtTheDeliveryPointOnceTheCopsAreLost()
+    {
+        Start("JewelryValuePerCabinet=1000;WantedLevel=3");
+        Robbery(1);
+        Host.Run("at -617.937 -230.731 37.0856");
+        Host.Run("press Context");
+        Host.Run("at -700 -300 37");
+        Run("at", World.Blips.Single(blip => blip.ShowRoute).Position);
+        Assert.Contains("help: Lose the cops before you meet the buyers", StandIn.Screen);
+        Assert.Equal(0, Game.Player.Money);
+        Host.Run("wanted 0");
+        Assert.Equal(1000, Game.Player.Money);
+        Assert.Contains("notification: The jewels sold for $1000", StandIn.Events);
+        Assert.Empty(World.Entities);
+        Assert.Single(World.Blips);
+        Host.Run("wait 100");
+        Assert.Equal(1000, Game.Player.Money);
+    }
+
+    [Fact]
+    public void DyingLosesTheTakeAndTheStoreIsSetAgain()
+    {
+        Start("JewelryValuePerCabinet=1000");
+        Robbery();
+        Host.Run("at -617.937 -230.731 37.0856");
+        Host.Run("press Context");
+        Host.Run("die");
+        Assert.Contains("notification: Heist failed", StandIn.Events);
+        Assert.Contains(StandIn.Natives, native => native.StartsWith("STOP_SOUND("));
+        Host.Run("at -622 -232 37");
+        Assert.Empty(StandIn.Screen);
+        Assert.Equal(4, World.Entities.OfType<Ped>().Count());
+        Assert.Single(World.Blips);
+        Assert.Equal(0, Game.Player.Money);
+        Robbery();
+        Assert.Contains("text: 2:00", StandIn.Screen);
+    }
 }

@@ -142,7 +142,7 @@ namespace GTA
         public Vector3 Target;
 
         public void PointAt(Vector3 target) { Target = target; }
-        public void Destroy() { if (World.RenderingCamera == this) World.RenderingCamera = null; }
+        public void Destroy() { }
     }
 
     public static class Game
@@ -222,12 +222,13 @@ namespace GTA.Native
         ADD_TEXT_COMPONENT_FORMATTED_INTEGER, ADD_TEXT_COMPONENT_SUBSTRING_TIME, SET_PED_COMPONENT_VARIATION, GET_PED_DRAWABLE_VARIATION,
         GET_PED_TEXTURE_VARIATION, REQUEST_AMBIENT_AUDIO_BANK, RELEASE_AMBIENT_AUDIO_BANK, DRAW_MARKER, TASK_COWER, TASK_COMBAT_PED,
         GET_SOUND_ID, PLAY_SOUND_FROM_COORD, HAS_PED_GOT_WEAPON, GIVE_WEAPON_TO_PED, SET_CURRENT_PED_WEAPON, TASK_PLAY_ANIM,
-        ATTACH_ENTITY_TO_ENTITY, GET_PED_BONE_INDEX, PLAY_SOUND_FROM_ENTITY, STOP_SOUND, SET_STATE_OF_CLOSEST_DOOR_OF_TYPE
+        ATTACH_ENTITY_TO_ENTITY, GET_PED_BONE_INDEX, PLAY_SOUND_FROM_ENTITY, STOP_SOUND, SET_STATE_OF_CLOSEST_DOOR_OF_TYPE,
+        TASK_GO_TO_ENTITY, RELEASE_SOUND_ID
     }
 
     public enum WeaponHash { CarbineRifle, AssaultRifle, AdvancedRifle, SpecialCarbine, BullpupRifle, CompactRifle }
 
-    public enum PedHash { Franklin, Michael, Trevor, FreemodeMale01, FreemodeFemale01, ShopHighSFM, Bevhills01AFY, Bevhills01AMY, Security01SMM }
+    public enum PedHash { Franklin, Michael, Trevor, FreemodeMale01, FreemodeFemale01, ShopHighSFM, Bevhills01AFY, Bevhills01AMY, Security01SMM, ArmGoon01GMM, ArmGoon02GMY, ArmBoss01GMM }
 
     public class InputArgument
     {

@@ -435,6 +435,7 @@ namespace Name
                             Script.Wait(2000);
                             if (CustomCamera)
                             {
+                                World.RenderingCamera = null;
                                 MainCamera.Destroy();
                             }
                             smashed[i] = true;
@@ -523,6 +524,88 @@ namespace Name
             {
                 drawNumber(take, 0.85f, 0.1f, 1f, 255, 255, 255);
             }
+            if (take > 0 && DeliveryBlip == null && player.Position.DistanceTo(alarmpos) > 30f)
+            {
+                int delivery = random.Next(DeliveryPositions.Count);
+                RandomDelivery = DeliveryPositions[delivery];
+                RandomCutscene = CutscenePositions[delivery];
+                DeliveryBlip = World.CreateBlip(RandomDelivery);
+                DeliveryBlip.ShowRoute = true;
+            }
+            if (DeliveryBlip != null && player.Position.DistanceTo(RandomDelivery) < 5f)
+            {
+                if (Game.Player.WantedLevel > 0)
+                {
+                    DisplayHelpTextThisFrame("Lose the cops before you meet the buyers");
+                }
+                else
+                {
+                    cutscenePed2 = World.CreatePed(RequestModel2(PedHash.ArmGoon01GMM), RandomCutscene);
+                    cutscenePed3 = World.CreatePed(RequestModel2(PedHash.ArmGoon02GMY), RandomCutscene + new Vector3(1f, 0f, 0f));
+                    cutscenePed4 = World.CreatePed(RequestModel2(PedHash.ArmBoss01GMM), RandomCutscene + new Vector3(-1f, 0f, 0f));
+                    foreach (Ped buyer in new Ped[] { cutscenePed2, cutscenePed3, cutscenePed4 })
+                    {
+                        Function.Call(Hash.TASK_GO_TO_ENTITY, new InputArgument[] { buyer, player, -1, 2f, 1f, 0, 0 });
+                    }
+                    if (CustomCamera)
+                    {
+                        _mainCamera = World.CreateCamera(RandomCutscene + new Vector3(0f, 0f, 3f), new Vector3(), 50f);
+                        MainCamera.PointAt(RandomDelivery);
+                        World.RenderingCamera = MainCamera;
+                    }
+                    Script.Wait(5000);
+                    if (CustomCamera)
+                    {
+                        World.RenderingCamera = null;
+                        MainCamera.Destroy();
+                    }
+                    Game.Player.Money += take;
+                    DelDuffel();
+                    UI.Notify("The jewels sold for $" + take);
+                    resetHeist();
+                }
+            }
+            if ((robberyactive || take > 0) && player.IsDead)
+            {
+                UI.Notify("Heist failed");
+                DelDuffel();
+                resetHeist();
+            }
+        }
+
+        private void resetHeist()
+        {
+            foreach (Entity made in new Entity[] { counterLady, Hostage1, Hostage2, Guard1, cutscenePed2, cutscenePed3, cutscenePed4, Cam1, Cam2, Cam3, Cam4, GlassCase, GlassCircle, GlassCutter, CaseLootHolder, CaseLoot, BackLoot })
+            {
+                if (made != null)
+                {
+                    made.Delete();
+                }
+            }
+            foreach (Blip jewelblip in jewelblips)
+            {
+                jewelblip.Remove();
+            }
+            jewelblips.Clear();
+            if (DeliveryBlip != null)
+            {
+                DeliveryBlip.Remove();
+                DeliveryBlip = null;
+            }
+            if (AlarmTrigger)
+            {
+                Function.Call(Hash.STOP_SOUND, new InputArgument[] { Alarm_Sound });
+                Function.Call(Hash.RELEASE_SOUND_ID, new InputArgument[] { Alarm_Sound });
+                ReleaseAmbientAudioBank();
+            }
+            for (int i = 0; i < smashed.Count; i++)
+            {
+                smashed[i] = false;
+            }
+            robberyactive = AlarmTrigger = begintimer = timerout = CutterActive = grabbedglass = NumberHackActive = HackDoor = HackFailed = addblips = false;
+            spawnedcab = spawnedglass = spawnedhostage1 = spawnedhostage2 = counterladycower = hostage1cower = hostage2cower = false;
+            take = 0;
+            timeleft = timeamount;
         }
     }
 }
