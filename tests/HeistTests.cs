@@ -42,6 +42,12 @@ public class HeistTests
         Host.Run("shoot -620 -236 37");
     }
 
+    private static void PressContextAt(string position)
+    {
+        Host.Run("at " + position);
+        Host.Run("press Context");
+    }
+
     private static int Count(string model)
     {
         return World.Entities.Count(entity => entity.Model.Name == model);
@@ -116,8 +122,7 @@ public class HeistTests
     public void SmashingACabinetAddsItsValueOnce(bool customCamera)
     {
         Start("JewelryValuePerCabinet=1000;AnimationRifle=assaultRIFLE;CustomCameraEnabled=" + customCamera);
-        Host.Run("at -617.937 -230.731 37.0856");
-        Host.Run("press Context");
+        PressContextAt("-617.937 -230.731 37.0856");
         Assert.Empty(StandIn.Screen);
         Robbery();
         Host.Run("at -617.937 -230.731 37.0856");
@@ -126,10 +131,8 @@ public class HeistTests
         Assert.Contains("text: $1000", StandIn.Screen);
         Assert.Contains(StandIn.Natives, native => native.StartsWith("SET_CURRENT_PED_WEAPON") && native.EndsWith(", " + (uint)GTA.Native.WeaponHash.AssaultRifle + ", True)"));
         Assert.Equal(customCamera ? 2 : 0, StandIn.Events.Count(happened => happened.StartsWith("camera")));
-        Host.Run("at -618.679 -229.704 37.0946");
-        Host.Run("press Context");
-        Host.Run("at -617.937 -230.731 37.0856");
-        Host.Run("press Context");
+        PressContextAt("-618.679 -229.704 37.0946");
+        PressContextAt("-617.937 -230.731 37.0856");
         Assert.Contains("text: $2000", StandIn.Screen);
         Assert.DoesNotContain("help: Press ~INPUT_CONTEXT~ to smash the cabinet", StandIn.Screen);
         Assert.Equal(19, World.Blips.Count);
@@ -141,8 +144,7 @@ public class HeistTests
     public void CuttingTheDisplayTakesItsPieceOnce(int min, int max)
     {
         Start("DisplayMinValue=" + min + ";DisplayMaxValue=" + max);
-        Host.Run("at -622.3 -230.4 37.1");
-        Host.Run("press Context");
+        PressContextAt("-622.3 -230.4 37.1");
         Assert.Empty(StandIn.Screen);
         Robbery();
         Host.Run("at -622.3 -230.4 37.1");
@@ -169,8 +171,7 @@ public class HeistTests
     {
         Start("ManagerJewelsValueMin=7000;ManagerJewelsValueMax=7000");
         Robbery();
-        Host.Run("at -631.2 -228.6 37.1");
-        Host.Run("press Context");
+        PressContextAt("-631.2 -228.6 37.1");
         Assert.Equal(1, Count("prop_jewel_02a"));
         Host.Run("at -629.4 -230 37.1");
         Assert.Contains("help: Press ~INPUT_CONTEXT~ to hack the door", StandIn.Screen);
@@ -188,8 +189,7 @@ public class HeistTests
         Assert.Contains("text: " + code.Substring(0, 2), StandIn.Screen);
         Type(code.Substring(2));
         Assert.Contains("notification: Door unlocked", StandIn.Events);
-        Host.Run("at -631.2 -228.6 37.1");
-        Host.Run("press Context");
+        PressContextAt("-631.2 -228.6 37.1");
         Assert.Equal(0, Count("prop_jewel_02a"));
         Assert.Contains("text: $7000", StandIn.Screen);
     }
@@ -199,8 +199,7 @@ public class HeistTests
     {
         Start("JewelryValuePerCabinet=1000;WantedLevel=3");
         Robbery(1);
-        Host.Run("at -617.937 -230.731 37.0856");
-        Host.Run("press Context");
+        PressContextAt("-617.937 -230.731 37.0856");
         Host.Run("at -700 -300 37");
         Run("at", World.Blips.Single(blip => blip.ShowRoute).Position);
         Assert.Contains("help: Lose the cops before you meet the buyers", StandIn.Screen);
@@ -219,8 +218,7 @@ public class HeistTests
     {
         Start("JewelryValuePerCabinet=1000");
         Robbery();
-        Host.Run("at -617.937 -230.731 37.0856");
-        Host.Run("press Context");
+        PressContextAt("-617.937 -230.731 37.0856");
         Host.Run("die");
         Assert.Contains("notification: Heist failed", StandIn.Events);
         Assert.Contains(StandIn.Natives, native => native.StartsWith("STOP_SOUND("));
