@@ -46,7 +46,8 @@ namespace ScriptHost
                     break;
                 case "shoot":
                     player.IsShooting = true;
-                    foreach (Entity entity in World.Entities.Where(entity => entity.Position.DistanceTo(Point(words)) < 1f)) entity.DamagedBy = player;
+                    Vector3 target = Point(words);
+                    foreach (Entity entity in World.Entities.Where(entity => entity.Position.DistanceTo(target) < 1f)) entity.DamagedBy = player;
                     break;
                 case "press":
                     StandIn.Pressed.Add((GTA.Control)Enum.Parse(typeof(GTA.Control), words[1], true));
