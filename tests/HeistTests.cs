@@ -155,6 +155,7 @@ public class HeistTests
         Host.Run("wait 2500");
         string take = StandIn.Screen.Single(line => line.StartsWith("text: $"));
         Assert.InRange(int.Parse(take.Substring(7)), min, max);
+        Assert.Contains(StandIn.Natives, native => native.StartsWith("CLEAR_PED_TASKS("));
         Assert.Equal(0, Count("h4_prop_h4_art_pant_01a") + Count("h4_prop_h4_diamond_01a") + Count("h4_prop_h4_necklace_01a"));
         Host.Run("press Context");
         Assert.DoesNotContain("help: Press ~INPUT_CONTEXT~ to cut the glass", StandIn.Screen);

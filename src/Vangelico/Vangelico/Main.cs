@@ -467,6 +467,7 @@ namespace Name
                     {
                         CutterActive = false;
                         Function.Call(Hash.STOP_SOUND, new InputArgument[] { cuttingsound });
+                        Function.Call(Hash.CLEAR_PED_TASKS, new InputArgument[] { player });
                         GlassCutter.Delete();
                         GlassCircle = World.CreateProp(RequestModel(CircleModelID), GlassCase.Position + lootoffeset, true, false);
                         CaseLoot.Delete();
