@@ -83,19 +83,19 @@ namespace Name {
         }
 
         //method draw text 2
-        private void drawNumber(int moneh, float x, float y, float scale, int r, int g, int b) {
+        private void drawNumber(int money, float x, float y, float scale, int r, int g, int b) {
             Function.Call(Hash.BEGIN_TEXT_COMMAND_DISPLAY_TEXT, new InputArgument[] { "ESDOLLA" });
-            Function.Call(Hash.ADD_TEXT_COMPONENT_INTEGER, new InputArgument[] { moneh });
-            Function.Call(Hash.ADD_TEXT_COMPONENT_FORMATTED_INTEGER, new InputArgument[] { moneh, 1 });
+            Function.Call(Hash.ADD_TEXT_COMPONENT_INTEGER, new InputArgument[] { money });
+            Function.Call(Hash.ADD_TEXT_COMPONENT_FORMATTED_INTEGER, new InputArgument[] { money, 1 });
             Function.Call(Hash.SET_TEXT_COLOUR, new InputArgument[] { r, g, b, 255 });
             Function.Call(Hash.SET_TEXT_WRAP, new InputArgument[] { 0f, scale });
             Function.Call(Hash.END_TEXT_COMMAND_DISPLAY_TEXT, new InputArgument[] { x, y, 0.1 });
         }
 
         //method draw time
-        private void drawTime(int moneh, float x, float y, float scale, int r, int g, int b) {
+        private void drawTime(int milliseconds, float x, float y, float scale, int r, int g, int b) {
             Function.Call(Hash.BEGIN_TEXT_COMMAND_DISPLAY_TEXT, new InputArgument[] { "STRING" });
-            Function.Call(Hash.ADD_TEXT_COMPONENT_SUBSTRING_TIME, new InputArgument[] { moneh, 70 });
+            Function.Call(Hash.ADD_TEXT_COMPONENT_SUBSTRING_TIME, new InputArgument[] { milliseconds, 70 });
             Function.Call(Hash.SET_TEXT_COLOUR, new InputArgument[] { r, g, b, 255 });
             Function.Call(Hash.SET_TEXT_WRAP, new InputArgument[] { 0f, scale });
             Function.Call(Hash.END_TEXT_COMMAND_DISPLAY_TEXT, new InputArgument[] { x, y, 0.1 });
@@ -220,7 +220,7 @@ namespace Name {
         }
 
         //set outfit
-        private void setOutit(Ped ped) {
+        private void setOutfit(Ped ped) {
             Function.Call(Hash.SET_PED_COMPONENT_VARIATION, new InputArgument[] { ped, 0, D0, T0, 1 });
             Function.Call(Hash.SET_PED_COMPONENT_VARIATION, new InputArgument[] { ped, 1, D1, T1, 1 });
             Function.Call(Hash.SET_PED_COMPONENT_VARIATION, new InputArgument[] { ped, 2, D2, T2, 1 });
