@@ -66,7 +66,7 @@ namespace Name {
         }
 
         //method draw sprite
-        private void drawSprite2(string textureDict, string textureName, float screenX, float screenY, float width, float height) {
+        private void drawSprite(string textureDict, string textureName, float screenX, float screenY, float width, float height) {
             Function.Call(Hash.REQUEST_STREAMED_TEXTURE_DICT, new InputArgument[] { textureDict, false });
             if (Function.Call<bool>(Hash.HAS_STREAMED_TEXTURE_DICT_LOADED, new InputArgument[] { textureDict })) {
                 Function.Call(Hash.DRAW_SPRITE, new InputArgument[] { textureDict, textureName, screenX, screenY, width, height, 0, 255, 255, 255, 200, 0 });
@@ -82,7 +82,7 @@ namespace Name {
             Function.Call(Hash.END_TEXT_COMMAND_DISPLAY_TEXT, new InputArgument[] { x, y, 0.1 });
         }
 
-        //method draw text 2
+        //method draw number
         private void drawNumber(int money, float x, float y, float scale, int r, int g, int b) {
             Function.Call(Hash.BEGIN_TEXT_COMMAND_DISPLAY_TEXT, new InputArgument[] { "ESDOLLA" });
             Function.Call(Hash.ADD_TEXT_COMPONENT_INTEGER, new InputArgument[] { money });
@@ -101,8 +101,8 @@ namespace Name {
             Function.Call(Hash.END_TEXT_COMMAND_DISPLAY_TEXT, new InputArgument[] { x, y, 0.1 });
         }
 
-        //method draw sprite 3
-        private void drawSprite3(string textureDict, string textureName, float screenX, float screenY, float width, float height, int red, int green, int blue, int alpha) {
+        //method draw sprite in a colour
+        private void drawSprite(string textureDict, string textureName, float screenX, float screenY, float width, float height, int red, int green, int blue, int alpha) {
             Function.Call(Hash.REQUEST_STREAMED_TEXTURE_DICT, new InputArgument[] { textureDict, false });
             if (Function.Call<bool>(Hash.HAS_STREAMED_TEXTURE_DICT_LOADED, new InputArgument[] { textureDict })) {
                 Function.Call(Hash.DRAW_SPRITE, new InputArgument[] { textureDict, textureName, screenX, screenY, width, height, 0, red, green, blue, alpha, 0 });
@@ -148,14 +148,6 @@ namespace Name {
                 return port;
             }
             return port;
-        }
-
-        //draw sprite 5
-        private void drawSprite5(string textureDict, string textureName, float screenX, float screenY, float width, float height, int r, int g, int b, int alpha) {
-            Function.Call(Hash.REQUEST_STREAMED_TEXTURE_DICT, new InputArgument[] { textureDict, false });
-            if (Function.Call<bool>(Hash.HAS_STREAMED_TEXTURE_DICT_LOADED, new InputArgument[] { textureDict })) {
-                Function.Call(Hash.DRAW_SPRITE, new InputArgument[] { textureDict, textureName, screenX, screenY, width, height, 0, r, g, b, alpha, 0 });
-            }
         }
 
         //method progress bar

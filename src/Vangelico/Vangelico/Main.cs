@@ -462,7 +462,7 @@ namespace Name
                 if (CutterActive)
                 {
                     CutterProgress = Game.GameTime - CutterTemp;
-                    drawSprite5("timerbars", "all_white_bg", progressxcoord(CutterProgress / 5000f), 0.2f, progresswidth(CutterProgress / 5000f), 0.02f, 255, 255, 255, 200);
+                    drawSprite("timerbars", "all_white_bg", progressxcoord(CutterProgress / 5000f), 0.2f, progresswidth(CutterProgress / 5000f), 0.02f, 255, 255, 255, 200);
                     if (CutterProgress >= 5000)
                     {
                         CutterActive = false;
@@ -493,13 +493,13 @@ namespace Name
                 }
                 if (NumberHackActive)
                 {
-                    drawSprite2("commonmenu", "gradient_bgd", 0.5f, 0.5f, 0.3f, 0.6f);
+                    drawSprite("commonmenu", "gradient_bgd", 0.5f, 0.5f, 0.3f, 0.6f);
                     drawText(NumHackNumber.ToString(), 0.45f, 0.25f, 1f, 255, 255, 255);
                     drawText(NumHackInput, 0.45f, 0.32f, 1f, 0, 255, 0);
                     bool[] lit = new bool[] { ButtonBool, ButtonBool1, ButtonBool2, ButtonBool3, ButtonBool4, ButtonBool5, ButtonBool6, ButtonBool7, ButtonBool8, ButtonBool9, ButtonBoolBack };
                     for (int k = 0; k < lit.Length; k++)
                     {
-                        drawSprite3("commonmenu", "gradient_nav", 0.44f + 0.06f * (k % 3), 0.45f + 0.06f * (k / 3), 0.05f, 0.05f, lit[k] ? 0 : 255, 255, lit[k] ? 0 : 255, 255);
+                        drawSprite("commonmenu", "gradient_nav", 0.44f + 0.06f * (k % 3), 0.45f + 0.06f * (k / 3), 0.05f, 0.05f, lit[k] ? 0 : 255, 255, lit[k] ? 0 : 255, 255);
                     }
                     ButtonBool = ButtonBool1 = ButtonBool2 = ButtonBool3 = ButtonBool4 = ButtonBool5 = ButtonBool6 = ButtonBool7 = ButtonBool8 = ButtonBool9 = ButtonBoolBack = false;
                     if (NumHackInput.Length == 4)
