@@ -139,15 +139,15 @@ namespace Name {
 
         //request model
         public Model RequestModel(string Name) {
-            Model port = new Model(Name);
-            port.Request(10000);
-            if (port.IsInCdImage && port.IsValid) {
-                while (!port.IsLoaded)
+            Model model = new Model(Name);
+            model.Request(10000);
+            if (model.IsInCdImage && model.IsValid) {
+                while (!model.IsLoaded)
                     Script.Wait(50);
 
-                return port;
+                return model;
             }
-            return port;
+            return model;
         }
 
         //method progress bar
@@ -161,17 +161,17 @@ namespace Name {
             return x2;
         }
 
-        //request model 2
-        public Model RequestModel2(PedHash Name) {
-            Model port = new Model(Name);
-            port.Request(10000);
-            if (port.IsInCdImage && port.IsValid) {
-                while (!port.IsLoaded)
+        //request ped model
+        public Model RequestModel(PedHash Name) {
+            Model model = new Model(Name);
+            model.Request(10000);
+            if (model.IsInCdImage && model.IsValid) {
+                while (!model.IsLoaded)
                     Script.Wait(50);
 
-                return port;
+                return model;
             }
-            return port;
+            return model;
         }
 
         //normalise value

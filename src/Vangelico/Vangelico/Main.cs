@@ -309,11 +309,11 @@ namespace Name
             Ped player = Game.Player.Character;
             if (!spawnedcab && player.Position.DistanceTo(alarmpos) < 100f)
             {
-                counterLady = World.CreatePed(RequestModel2(PedHash.ShopHighSFM), new Vector3(-623.1f, -229.2f, 37.06f));
+                counterLady = World.CreatePed(RequestModel(PedHash.ShopHighSFM), new Vector3(-623.1f, -229.2f, 37.06f));
                 counterLady.Heading = 300f;
-                Hostage1 = World.CreatePed(RequestModel2(PedHash.Bevhills01AFY), new Vector3(-626.1f, -236.4f, 37.06f));
-                Hostage2 = World.CreatePed(RequestModel2(PedHash.Bevhills01AMY), new Vector3(-618.4f, -235.2f, 37.06f));
-                Guard1 = World.CreatePed(RequestModel2(PedHash.Security01SMM), new Vector3(-628.8f, -237.0f, 37.06f));
+                Hostage1 = World.CreatePed(RequestModel(PedHash.Bevhills01AFY), new Vector3(-626.1f, -236.4f, 37.06f));
+                Hostage2 = World.CreatePed(RequestModel(PedHash.Bevhills01AMY), new Vector3(-618.4f, -235.2f, 37.06f));
+                Guard1 = World.CreatePed(RequestModel(PedHash.Security01SMM), new Vector3(-628.8f, -237.0f, 37.06f));
                 spawnedhostage1 = true;
                 spawnedhostage2 = true;
                 if (shootcameras)
@@ -541,9 +541,9 @@ namespace Name
                 }
                 else
                 {
-                    cutscenePed2 = World.CreatePed(RequestModel2(PedHash.ArmGoon01GMM), RandomCutscene);
-                    cutscenePed3 = World.CreatePed(RequestModel2(PedHash.ArmGoon02GMY), RandomCutscene + new Vector3(1f, 0f, 0f));
-                    cutscenePed4 = World.CreatePed(RequestModel2(PedHash.ArmBoss01GMM), RandomCutscene + new Vector3(-1f, 0f, 0f));
+                    cutscenePed2 = World.CreatePed(RequestModel(PedHash.ArmGoon01GMM), RandomCutscene);
+                    cutscenePed3 = World.CreatePed(RequestModel(PedHash.ArmGoon02GMY), RandomCutscene + new Vector3(1f, 0f, 0f));
+                    cutscenePed4 = World.CreatePed(RequestModel(PedHash.ArmBoss01GMM), RandomCutscene + new Vector3(-1f, 0f, 0f));
                     foreach (Ped buyer in new Ped[] { cutscenePed2, cutscenePed3, cutscenePed4 })
                     {
                         Function.Call(Hash.TASK_GO_TO_ENTITY, new InputArgument[] { buyer, player, -1, 2f, 1f, 0, 0 });
