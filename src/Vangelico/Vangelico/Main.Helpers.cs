@@ -152,13 +152,10 @@ namespace Name {
 
         //method progress bar
         private float progresswidth(float percent) {
-            float newwidth = 0.08f * percent;
-            return newwidth;
+            return 0.08f * percent;
         }
         private float progressxcoord(float percent) {
-            float x = 0.04f * percent;
-            float x2 = 0.9f + x;
-            return x2;
+            return 0.9f + 0.04f * percent;
         }
 
         //request ped model
