@@ -115,7 +115,7 @@ namespace Name
         private Prop GlassBag;
         private Prop CaseLoot;
         private Prop CaseLootHolder;
-        private Vector3 lootoffeset;
+        private Vector3 lootoffset;
         private bool SpawnedCutProps;
         private int SyncCutting;
         private int cuttingsound;
@@ -323,23 +323,23 @@ namespace Name
                     Cam3 = World.CreateProp(RequestModel("prop_cctv_cam_05a"), CameraPositions[2], false, false);
                     Cam4 = World.CreateProp(RequestModel("prop_cctv_cam_05a"), CameraPositions[3], false, false);
                 }
-                lootoffeset = new Vector3(0f, 0f, 1f);
+                lootoffset = new Vector3(0f, 0f, 1f);
                 GlassCase = World.CreateProp(RequestModel(CaseModelID), alarmpos, false, false);
                 CaseLootHolder = null;
                 int piece = random.Next(3);
                 if (piece == 0)
                 {
-                    CaseLoot = World.CreateProp(RequestModel(LootModelIDPanther), alarmpos + lootoffeset, false, false);
+                    CaseLoot = World.CreateProp(RequestModel(LootModelIDPanther), alarmpos + lootoffset, false, false);
                 }
                 if (piece == 1)
                 {
-                    CaseLootHolder = World.CreateProp(RequestModel(LootModelIDDiaDisp), alarmpos + lootoffeset, false, false);
-                    CaseLoot = World.CreateProp(RequestModel(LootModelIDDia), alarmpos + lootoffeset, false, false);
+                    CaseLootHolder = World.CreateProp(RequestModel(LootModelIDDiaDisp), alarmpos + lootoffset, false, false);
+                    CaseLoot = World.CreateProp(RequestModel(LootModelIDDia), alarmpos + lootoffset, false, false);
                 }
                 if (piece == 2)
                 {
-                    CaseLootHolder = World.CreateProp(RequestModel(LootModelIDNeckDisp), alarmpos + lootoffeset, false, false);
-                    CaseLoot = World.CreateProp(RequestModel(LootModelIDNeck), alarmpos + lootoffeset, false, false);
+                    CaseLootHolder = World.CreateProp(RequestModel(LootModelIDNeckDisp), alarmpos + lootoffset, false, false);
+                    CaseLoot = World.CreateProp(RequestModel(LootModelIDNeck), alarmpos + lootoffset, false, false);
                 }
                 BackLoot = World.CreateProp(RequestModel("prop_jewel_02a"), new Vector3(-631.2f, -228.6f, 37.9f), false, false);
                 spawnedglass = true;
@@ -469,7 +469,7 @@ namespace Name
                         Function.Call(Hash.STOP_SOUND, new InputArgument[] { cuttingsound });
                         Function.Call(Hash.CLEAR_PED_TASKS, new InputArgument[] { player });
                         GlassCutter.Delete();
-                        GlassCircle = World.CreateProp(RequestModel(CircleModelID), GlassCase.Position + lootoffeset, true, false);
+                        GlassCircle = World.CreateProp(RequestModel(CircleModelID), GlassCase.Position + lootoffset, true, false);
                         CaseLoot.Delete();
                         if (CaseLootHolder != null)
                         {
