@@ -9,7 +9,7 @@ namespace Name
 {
     public partial class Main : Script
     {
-        private ScriptSettings KeysData;
+        private ScriptSettings IniSettings;
         private Camera _mainCamera;
         private int sceneindex = -1;
         private int NumHackNumber;
@@ -284,18 +284,18 @@ namespace Name
             CutscenePositions.Add(new Vector3(970.3627f, -1581.354f, 29.62289f));
             CutscenePositions.Add(new Vector3(1398.648f, -2059.737f, 50.99855f));
             CutscenePositions.Add(new Vector3(-1129.162f, -2206.994f, 12.19541f));
-            KeysData = GTA.ScriptSettings.Load("scripts//Vangelico.ini");
-            timeamount = KeysData.GetValue("settings", "CopTimerSeconds", 120);
-            cabinetvalue = KeysData.GetValue("settings", "JewelryValuePerCabinet", 245000);
-            wantedlevel = KeysData.GetValue("settings", "WantedLevel", 4);
-            shootcameras = KeysData.GetValue("settings", "ShootCameras", true);
-            CustomCamera = KeysData.GetValue("settings", "CustomCameraEnabled", true);
-            animationrifle = KeysData.GetValue("settings", "AnimationRifle", "carbinerifle");
-            ShowCabinetMarkers = KeysData.GetValue("settings", "ShowCabinetMarkers", true);
-            displaypieceMin = KeysData.GetValue("settings", "DisplayMinValue", 300000);
-            displaypieceMax = KeysData.GetValue("settings", "DisplayMaxValue", 1000000);
-            ManagerJewelsValueMin = KeysData.GetValue("settings", "ManagerJewelsValueMin", 300000);
-            ManagerJewelsValueMax = KeysData.GetValue("settings", "ManagerJewelsValueMax", 1000000);
+            IniSettings = GTA.ScriptSettings.Load("scripts//Vangelico.ini");
+            timeamount = IniSettings.GetValue("settings", "CopTimerSeconds", 120);
+            cabinetvalue = IniSettings.GetValue("settings", "JewelryValuePerCabinet", 245000);
+            wantedlevel = IniSettings.GetValue("settings", "WantedLevel", 4);
+            shootcameras = IniSettings.GetValue("settings", "ShootCameras", true);
+            CustomCamera = IniSettings.GetValue("settings", "CustomCameraEnabled", true);
+            animationrifle = IniSettings.GetValue("settings", "AnimationRifle", "carbinerifle");
+            ShowCabinetMarkers = IniSettings.GetValue("settings", "ShowCabinetMarkers", true);
+            displaypieceMin = IniSettings.GetValue("settings", "DisplayMinValue", 300000);
+            displaypieceMax = IniSettings.GetValue("settings", "DisplayMaxValue", 1000000);
+            ManagerJewelsValueMin = IniSettings.GetValue("settings", "ManagerJewelsValueMin", 300000);
+            ManagerJewelsValueMax = IniSettings.GetValue("settings", "ManagerJewelsValueMax", 1000000);
             timeleft = timeamount;
             Function.Call(Hash.REMOVE_IPL, new InputArgument[] { "jewel2fake" });
             Function.Call(Hash.REMOVE_IPL, new InputArgument[] { "bh1_16_refurb" });
